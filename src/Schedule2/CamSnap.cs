@@ -1,0 +1,33 @@
+using UnityEngine;
+using Il2CppScheduleOne.DevUtilities;
+using Il2CppScheduleOne.PlayerScripts;
+
+namespace Schedule2;
+
+internal static class CamSnap
+{
+    private static int _f = -1;
+    private static bool _ok;
+    private static Vector3 _p;
+
+    /// <summary>
+    /// Prefers the player camera and falls back to Camera.main. When false, p still holds the last
+    /// position found, or zero.
+    /// </summary>
+    public static bool Pos(out Vector3 p)
+    {
+        if (_f != Time.frameCount)
+        {
+            _f = Time.frameCount; _ok = false;
+            try
+            {
+                var pc = PlayerSingleton<PlayerCamera>.Instance;
+                Transform tr = (pc != null && pc.Camera != null) ? pc.Camera.transform : (Camera.main != null ? Camera.main.transform : null);
+                if (tr != null) { _p = tr.position; _ok = true; }
+            }
+            catch { }
+        }
+        p = _p;
+        return _ok;
+    }
+}
