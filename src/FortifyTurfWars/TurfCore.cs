@@ -3,8 +3,8 @@
  * events and patches the customer handover so deals reach the Rivals board; a failed patch only
  * logs. It sets _ok once Boot runs through. While _ok holds and a game is loaded, each frame
  * advances the streets, the Turf app, the crew and the top-left banner line, and OnGUI draws the
- * crew editor or the corner hint. If start-up failed, updates do nothing and OnGUI shows a warning
- * box for 45 seconds after each load of the main scene.
+ * war banner, then the crew editor or the corner hint. If start-up failed, updates do nothing
+ * and OnGUI shows a warning box for 45 seconds after each load of the main scene.
  */
 using System;
 using System.Collections.Generic;
@@ -25,7 +25,7 @@ namespace FortifyTurfWars;
 ///     It works on its own, and alongside Fortify Your Base and Nightlife when they're installed.
 ///     </para>
 /// </summary>
-public sealed class TurfCore : MelonMod
+public sealed partial class TurfCore : MelonMod
 {
     internal static MelonLogger.Instance Log;
 
@@ -165,6 +165,13 @@ public sealed class TurfCore : MelonMod
         if (!global::S2_TW.FybCommon.FortifyApi.InGame) return;
         try
         {
+            // The contested banner takes space only while Turf.Banner has text.
+            if (!string.IsNullOrEmpty(Turf.Banner))
+            {
+                var r = new Rect(Screen.width * 0.5f - 330f, 46f, 660f, 34f);
+                FortifyApi.UiFill(r, new Color(0.35f, 0.04f, 0.04f, 0.8f));
+                FortifyApi.UiText(r, Turf.Banner, 18, Color.white, TextAnchor.MiddleCenter, true);
+            }
             // While the crew editor is open it replaces the hint.
             if (YourCrew.Open)
             {
