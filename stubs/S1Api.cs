@@ -36,8 +36,8 @@ namespace S1API
             foreach (var t in Kinds<Entities.NPC>())
             {
                 var n = (Entities.NPC)Activator.CreateInstance(t, true);
-                try { n.Spawn(); Made.Add(n); }
-                catch (Exception e) { MelonLoader.MelonLogger.Instance.Shared.Error("S1API: " + t.Name + " failed: " + e.Message); }
+                n.Spawn();
+                Made.Add(n);
             }
             foreach (var t in Kinds<PhoneApp.PhoneApp>())
                 if (!PhoneApp.PhoneApp.Apps.Exists(a => a.GetType() == t)) ((PhoneApp.PhoneApp)Activator.CreateInstance(t, true)).Install();

@@ -379,7 +379,7 @@ namespace FortifyTurfWars
             if (Api.IsGuest) return Parse(Api.SharedState(BoardKey));
             var s = Turf.State;
             foreach (var b in Turf.Blocks)
-                if (b.Owner == BlockOwner.Player && s.Taker != null && b.Region >= 0 && b.Region < s.Taker.Length)
+                if (b.Owner == CrewId.You && s.Taker != null && b.Region >= 0 && b.Region < s.Taker.Length)
                     R(string.IsNullOrEmpty(s.Taker[b.Region]) ? MyName : s.Taker[b.Region]).Blocks++;
             if (s.TakenBy != null)
                 foreach (var (k, v) in s.TakenBy) R(k).Taken = v;

@@ -40,4 +40,11 @@ internal static class S2Ui
         text.font = _font;
         return (go, btn, text);
     }
+
+    /// <summary>Makes <paramref name="action"/> the click's only handler.</summary>
+    internal static void AddFresh(System.Action action, UnityEngine.Events.UnityEvent onClick)
+    {
+        onClick.RemoveAllListeners();
+        onClick.AddListener(new UnityEngine.Events.UnityAction(action));
+    }
 }

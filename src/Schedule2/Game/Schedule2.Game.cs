@@ -55,7 +55,7 @@ namespace Schedule2.Game
         }
     }
     /// <summary>
-    /// Current is one shared instance. Flag reports true for every key, and SetFlag stores nothing.
+    /// Current is one shared instance. Flag reports whether SetFlag has stored the key.
     /// </summary>
     public sealed class S2State
     {
@@ -63,13 +63,16 @@ namespace Schedule2.Game
 
         public static readonly S2State Current = new S2State();
 
+        private readonly System.Collections.Generic.HashSet<string> _flags = new();
+
         public bool Flag(string k)
         {
-            return true;
+            return _flags.Contains(k);
         }
 
         public void SetFlag(string k)
         {
+            _flags.Add(k);
         }
     }
 }
