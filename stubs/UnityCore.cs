@@ -413,9 +413,12 @@ namespace UnityEngine
     public static class Resources
     {
         static readonly Dictionary<string, Font> Builtin = new();
+        /// <summary>The fonts this engine version ships; an unknown path throws, as the engine does.</summary>
+        public static readonly HashSet<string> BuiltinFonts = new() { "Arial.ttf", "LegacyRuntime.ttf" };
         public static T GetBuiltinResource<T>(string path) where T : Object, new()
         {
             if (typeof(T) != typeof(Font)) return null;
+            if (!BuiltinFonts.Contains(path)) throw new ArgumentException(path + " is not a built-in resource.");
             if (!Builtin.TryGetValue(path, out var f)) Builtin[path] = f = new Font { name = path };
             return f as T;
         }

@@ -69,9 +69,13 @@ internal static class Turf
     /// <summary>The prompt for the corner you're near, unless a vanilla prompt has the key.</summary>
     public static string Hint => VanillaBusy() ? null : _hint;
 
-    // No flags are raised over the corners; Block.Flag stays null.
+    // A pole where the block's flag stands, with a cloth in its holder's colour.
     private static void MakeFlag(Block b)
     {
+        b.Flag = new GameObject("TurfFlag_" + b.Name);
+        b.Flag.transform.position = b.Centre;
+        Schedule2.Prim.Part(b.Flag.transform, PrimitiveType.Cylinder, new Vector3(0f, 2.5f, 0f), new Vector3(0.08f, 2.5f, 0.08f), Mat(CrewId.Nobody), name: "Pole");
+        b.Cloth = Schedule2.Prim.Part(b.Flag.transform, PrimitiveType.Cube, new Vector3(0.6f, 4.4f, 0f), new Vector3(1.1f, 0.7f, 0.03f), Mat(b.Owner), name: "Cloth").GetComponent<Renderer>();
     }
 
     private static Material Mat(CrewId c)
