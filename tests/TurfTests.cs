@@ -121,4 +121,16 @@ public class JobTests
         }
         finally { Resources.BuiltinFonts.Add("Arial.ttf"); }
     }
+
+    [Fact]
+    public void NearestPlayerFallsBackToTheLocalOneAndRingPointToTheCentre()
+    {
+        Game.Fresh();
+        Town.Me.Health.IsAlive = false;
+        try { Assert.Same(Town.Me, World.NearestPlayer(Vector3.zero)); }
+        finally { Town.Me.Health.IsAlive = true; }
+        var off = new Vector3(900, 0, 900);
+        Assert.True(World.RingPoint(off, 10f, 20f, out var at));
+        Assert.Equal(off, at);
+    }
 }
