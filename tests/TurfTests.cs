@@ -133,4 +133,14 @@ public class JobTests
         Assert.True(World.RingPoint(off, 10f, 20f, out var at));
         Assert.Equal(off, at);
     }
+
+    [Fact]
+    public void TheRivalsBoardSurvivesItsWireFormatAndSkipsBrokenEntries()
+    {
+        var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+        var rows = new System.Collections.Generic.List<Rivals.Row> { new() { Name = "Host", Blocks = 2, Taken = 3, Moved = 40 }, new() { Name = "Guest", Moved = 7 } };
+        string line = (string)typeof(Rivals).GetMethod("Serialize", flags).Invoke(null, new object[] { rows });
+        var back = (System.Collections.Generic.List<Rivals.Row>)typeof(Rivals).GetMethod("Parse", flags).Invoke(null, new object[] { line + "|Broken~1" });
+        Assert.Equal(new[] { "Host~2~3~40", "Guest~0~0~7" }, back.Select(r => $"{r.Name}~{r.Blocks}~{r.Taken}~{r.Moved}"));
+    }
 }
