@@ -150,7 +150,7 @@ public static class Program
         WalkTo(Home);
 
         Job("3. Save, reload, reset and a broken save");
-        SaveManagerSave();
+        Il2CppScheduleOne.Persistence.SaveManager.Instance.Save();
         Say("saved", File.ReadAllText(SaveFile("saves/SaveGame_1")));
         Il2CppScheduleOne.Persistence.LoadManager.Instance.ExitToMenu();
         Load("saves/SaveGame_1");
@@ -160,6 +160,4 @@ public static class Program
         Load("saves/SaveGame_1");
         Console.WriteLine("\nDone.");
     }
-
-    static void SaveManagerSave() => Il2CppScheduleOne.Persistence.SaveManager.Instance.Save();
 }

@@ -90,9 +90,9 @@ internal static class YourCrew
         if (FortifyApi.KeyDown(KeyCode.Escape)) { Open = false; return; }
         if (!FortifyApi.KeyDown(KeyCode.Return)) return;
         Open = false;
-        // '|' separates the fields of the shared turf line, so it never reaches a name.
+        // '|' separates the fields of the shared turf line, so it never reaches a name. DrawGui
+        // already keeps the draft within MaxName.
         string name = (_draft ?? "").Replace("|", "").Trim();
-        if (name.Length > MaxName) name = name.Substring(0, MaxName).Trim();
         Turf.State.CrewName = name.Length == 0 ? null : name;
         TurfApp.Refresh();
         TurfCore.Log.Msg("Turf Wars: your crew now goes by " + Title + ".");
