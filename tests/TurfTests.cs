@@ -263,6 +263,8 @@ public class JobTests
         Assert.Contains(Town.AppTexts(), t => t.Contains("they're coming"));
         Town.Tap("MapBtn");
         Assert.Contains(Town.AppTexts(), t => t.StartsWith("RIVALS"));
+        // A row the board leaves empty drops the crew band the block list painted.
+        Assert.Equal("CCCCCC", ColorUtility.ToHtmlStringRGB(Town.App.Container.GetComponentsInChildren<UnityEngine.UI.Image>(true).Last(x => x.gameObject.name == "Edge").color));
         Town.Tap("MapBtn");
         Town.Tap("CrewBtn");
         Town.Tap("Rename");

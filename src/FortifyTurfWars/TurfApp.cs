@@ -487,8 +487,13 @@ public sealed partial class TurfApp : global::S1API.PhoneApp.PhoneApp
         _head.color = Ink;
         for (int i = 0; i < _rows.Count; i++)
         {
-            // An empty board says so in the first row and blanks the rest.
-            if (i >= board.Count) { _rows[i].text = i == 0 ? "Nobody's on the board yet." : ""; continue; }
+            // An empty board says so in the first row and blanks the rest, each with a neutral band.
+            if (i >= board.Count)
+            {
+                _rows[i].text = i == 0 ? "Nobody's on the board yet." : "";
+                if (i < _edges.Count && _edges[i] != null) _edges[i].color = new Color(0.8f, 0.8f, 0.8f);
+                continue;
+            }
             var r = board[i];
             if (i < _edges.Count && _edges[i] != null)
                 _edges[i].color = i == 0 ? new Color(0.72f, 0.53f, 0.04f) : new Color(0.75f, 0.75f, 0.78f);
