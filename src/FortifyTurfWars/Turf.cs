@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Text.Json;
 using UnityEngine;
 using CBehaviour = Il2CppScheduleOne.Combat.CombatBehaviour;
-using S2 = FortifyTurfWars.TurfCore;
 
 namespace FortifyTurfWars;
 
@@ -118,7 +117,7 @@ internal static class Turf
             // null State.
             if (!string.IsNullOrEmpty(json)) State = JsonSerializer.Deserialize<TurfSave>(json) ?? new TurfSave();
         }
-        catch (Exception ex) { S2.Log.Warning("Couldn't read the saved turf (" + ex.Message + "); starting fresh."); State = new TurfSave(); }
+        catch (Exception ex) { TurfCore.Log.Warning("Couldn't read the saved turf (" + ex.Message + "); starting fresh."); State = new TurfSave(); }
 
         // Build and Save index Owner by region 0 to 5, so any other length is replaced with the
         // starting owners.
@@ -138,7 +137,7 @@ internal static class Turf
             for (int i = 0; i < Blocks.Count; i++) State.Owner[Blocks[i].Region] = (int)Blocks[i].Owner;
             FortifyApi.SetData(SaveKey, JsonSerializer.Serialize(State));
         }
-        catch (Exception ex) { S2.Log.Warning("Couldn't save the turf: " + ex.Message); }
+        catch (Exception ex) { TurfCore.Log.Warning("Couldn't save the turf: " + ex.Message); }
     }
 
     public static void Reset()
@@ -275,7 +274,7 @@ internal static class Turf
         // Only a layout with at least one block counts as built; otherwise it is tried again.
         _built = Blocks.Count > 0;
         // If no block was built, _built stays false and Update retries the build 2s later.
-        if (_built) S2.Log.Msg("Turf: " + string.Join(", ", Blocks.ConvertAll(b => $"{b.Name} ({CrewInfo.Title(b.Owner)}, corner {b.Spot})")));
+        if (_built) TurfCore.Log.Msg("Turf: " + string.Join(", ", Blocks.ConvertAll(b => $"{b.Name} ({CrewInfo.Title(b.Owner)}, corner {b.Spot})")));
     }
 
     // ---------- Reading the air between hosts ----------
@@ -661,7 +660,7 @@ internal static class Turf
             if (enemyAlive) _restages++;
             Block bb = _block;
             Stage(bb);
-            if (Active.Count > 0) S2.Log.Msg($"Turf: {bb.Name} crew back on the corner ({Active.Count}).");
+            if (Active.Count > 0) TurfCore.Log.Msg($"Turf: {bb.Name} crew back on the corner ({Active.Count}).");
             return;
         }
 
@@ -720,7 +719,7 @@ internal static class Turf
         _wave2 = false;
         foreach (Fighter f in Active) f.TuneGun(0.42f);
         FortifyApi.Notify(defend ? "Turf war" : "Turf war", defend ? CrewInfo.Title(_enemy) + " are hitting your " + _block.Name + " corner. Hold it!" : $"You're taking {_block.Name} from {CrewInfo.Name(_enemy)}. Expect backup.");
-        S2.Log.Msg($"Turf: war at {_block.Name} against {CrewInfo.Name(_enemy)} ({Active.Count} on the corner).");
+        TurfCore.Log.Msg($"Turf: war at {_block.Name} against {CrewInfo.Name(_enemy)} ({Active.Count} on the corner).");
     }
 
     // ---------- The fight itself ----------
@@ -828,7 +827,7 @@ internal static class Turf
             f.WarpTo(pt);
             f.Show(true);
             f.Attack(World.NearestPlayer(pt));
-            S2.Log.Msg($"Turf: brought a fighter back up from under the map at {pos:F0}.");
+            TurfCore.Log.Msg($"Turf: brought a fighter back up from under the map at {pos:F0}.");
         }
         catch { }
     }
@@ -847,7 +846,7 @@ internal static class Turf
         World.Pay("Turf: " + b.Name + " stash", stash, "Turf Wars");
         FortifyApi.Notify(b.Name + " is yours", $"{(YourCrew.Named ? YourCrew.Title : "You")} took it from {CrewInfo.Name(from)} and their ${stash:N0} stash. It pays ${b.Income:N0} every morning.");
         FortifyApi.LogEvent("Turf war", b.Name, Active.Count, "taken from " + CrewInfo.Name(from));
-        S2.Log.Msg($"Turf: you took {b.Name} from {CrewInfo.Name(from)}.");
+        TurfCore.Log.Msg($"Turf: you took {b.Name} from {CrewInfo.Name(from)}.");
         if (Held() == 6) FortifyApi.Notify("Kingpin", (YourCrew.Named ? YourCrew.Title + " run" : "You run") + " the whole town. Every block pays a quarter more.");
         // Counter-attacks are scheduled only after the first block is taken, two days out at the
         // earliest.
@@ -1019,7 +1018,7 @@ internal static class Turf
             _threatAnnounced = false;
             // The next threat comes two or three days later.
             State.NextAttackDay = day + UnityEngine.Random.Range(2, 4);
-            S2.Log.Msg($"Turf: {CrewInfo.Name(_threatCrew)} plan to hit {_threat.Name} tonight.");
+            TurfCore.Log.Msg($"Turf: {CrewInfo.Name(_threatCrew)} plan to hit {_threat.Name} tonight.");
         }
     }
 
@@ -1274,7 +1273,7 @@ internal static class Turf
         _threatAt = World.Day() * 1440 + World.Minute();
         _threatAnnounced = false;
         _threatDeadline = -1;
-        S2.Log.Msg("Dev: counterattack on " + _threat.Name + " now.");
+        TurfCore.Log.Msg("Dev: counterattack on " + _threat.Name + " now.");
     }
 
     public static void DevTeleport(int i)
