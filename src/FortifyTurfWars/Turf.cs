@@ -81,9 +81,7 @@ internal static class Turf
     {
         // Your crew's key also carries the colour index, so picking a new colour makes a new
         // material and leaves the old one cached under its own key.
-        int r = (int)c;
-        // Your crew's key carries the colour choice, so a new colour gets its own material.
-        string key = "turf_flag_" + r + ((int)c == (int)CrewId.You ? "_" + YourCrew.ColourIndex : "");
+        string key = "turf_flag_" + (int)c + (c == CrewId.You ? "_" + YourCrew.ColourIndex : "");
         return FortifyApi.Emissive(key, CrewInfo.Colour(c), CrewInfo.Colour(c) * 0.35f, 0.3f);
     }
 
@@ -563,7 +561,7 @@ internal static class Turf
                 // An empty goon pool yields no fighter, so a Benzies stage can come up short or
                 // empty.
                 if (mgr == null || mgr.AvailableGoonCount <= 0) return null;
-                S1API.Cartel.CartelGoon g = mgr.SpawnGoon(Crews_Holding());
+                S1API.Cartel.CartelGoon g = mgr.SpawnGoon(GoonHolding());
                 if (g == null) return null;
                 f = new Fighter(g);
             }
@@ -587,7 +585,7 @@ internal static class Turf
         {
             // Slot 5 is only recruited in home-turf backup, so this heavier fighter is the boss
             // who arrives there.
-            f.Weapon = "Avatar/Equippables/PumpShotgun";
+            f.Weapon = Fighter.Shotgun;
             try
             {
                 var hp = f.Native?.Health;
@@ -600,7 +598,7 @@ internal static class Turf
     }
 
     // Where a cartel goon is spawned before it's warped to the corner.
-    private static Vector3 Crews_Holding() => new Vector3(56f, 0.8f, 26f);
+    private static Vector3 GoonHolding() => new Vector3(56f, 0.8f, 26f);
 
     private static void Loot(Fighter f)
     {
@@ -616,7 +614,7 @@ internal static class Turf
             if (UnityEngine.Random.value < 0.80f) inv.AddRandomCashInstance();
             if (UnityEngine.Random.value < 0.35f)
             {
-                var w = Il2CppScheduleOne.Registry.GetItem(ArsenalLink.ItemOf(f.Weapon) ?? (f.Weapon == "Avatar/Equippables/PumpShotgun" ? "pumpshotgun" : f.Weapon == "Avatar/Equippables/Revolver" ? "revolver" : "m1911"))
+                var w = Il2CppScheduleOne.Registry.GetItem(ArsenalLink.ItemOf(f.Weapon) ?? (f.Weapon == Fighter.Shotgun ? "pumpshotgun" : f.Weapon == Fighter.Revolver ? "revolver" : "m1911"))
                             ?.GetDefaultInstance(1);
                 if (w != null && inv.CanItemFit(w)) inv.InsertItem(w, true);
             }
@@ -639,7 +637,7 @@ internal static class Turf
             string[] f = (payload ?? "").Split(';'); // "region;takerName"
             // Only requests for the block staged here count. A request without a name credits
             // "Friend".
-            if (int.TryParse(f[0], out int rr2) && rr2 == _block.Region) { hostTook = true; hostTaker = f.Length > 1 && f[1].Length > 0 ? f[1] : "Friend"; }
+            if (int.TryParse(f[0], out int region) && region == _block.Region) { hostTook = true; hostTaker = f.Length > 1 && f[1].Length > 0 ? f[1] : "Friend"; }
         }
 
         // For 2.5s after staging, hits and downs do not count as provocation.
@@ -718,7 +716,7 @@ internal static class Turf
         _warStart = Time.unscaledTime;
         _wave2 = false;
         foreach (Fighter f in Active) f.TuneGun(0.42f);
-        FortifyApi.Notify(defend ? "Turf war" : "Turf war", defend ? CrewInfo.Title(_enemy) + " are hitting your " + _block.Name + " corner. Hold it!" : $"You're taking {_block.Name} from {CrewInfo.Name(_enemy)}. Expect backup.");
+        FortifyApi.Notify("Turf war", defend ? CrewInfo.Title(_enemy) + " are hitting your " + _block.Name + " corner. Hold it!" : $"You're taking {_block.Name} from {CrewInfo.Name(_enemy)}. Expect backup.");
         TurfCore.Log.Msg($"Turf: war at {_block.Name} against {CrewInfo.Name(_enemy)} ({Active.Count} on the corner).");
     }
 
@@ -922,7 +920,7 @@ internal static class Turf
     private static void BenziesGate()
     {
         if (Blocks.Count == 0) return;
-        S2State State = S2State.Current;
+        S2State flags = S2State.Current;
         if (!Gate.BenziesAround)
         {
             // Benzies blocks are handed over every tick while the Benzies are away: region 0 to
@@ -931,10 +929,10 @@ internal static class Turf
             return;
         }
 
-        if (State.Flag("benzies_turf")) return;
+        if (flags.Flag("benzies_turf")) return;
         // The flag is set before the ownership check, so if the Benzies already hold a block the
         // move-in never happens in this save.
-        State.SetFlag("benzies_turf");
+        flags.SetFlag("benzies_turf");
 
         if (Blocks.Exists(b => b.Owner == CrewId.Benzies)) return;
         List<string> taken = new();
