@@ -380,18 +380,18 @@ namespace FortifyTurfWars
             var s = Turf.State;
             foreach (var b in Turf.Blocks)
                 if (b.Owner == CrewId.You && s.Taker != null && b.Region >= 0 && b.Region < s.Taker.Length)
-                    R(string.IsNullOrEmpty(s.Taker[b.Region]) ? MyName : s.Taker[b.Region]).Blocks++;
+                    RowOf(string.IsNullOrEmpty(s.Taker[b.Region]) ? MyName : s.Taker[b.Region]).Blocks++;
             if (s.TakenBy != null)
-                foreach (var (k, v) in s.TakenBy) R(k).Taken = v;
+                foreach (var (k, v) in s.TakenBy) RowOf(k).Taken = v;
             if (s.Moved != null)
-                foreach (var (k, v) in s.Moved) R(k).Moved = v;
+                foreach (var (k, v) in s.Moved) RowOf(k).Moved = v;
             // The host always has a row, even before any score.
-            R(MyName);    // in the board even with nothing yet
+            RowOf(MyName);    // in the board even with nothing yet
             var list = new List<Row>(rows.Values);
             // Most blocks first, then most product moved. Rows equal in both have no set order.
             list.Sort((a, b) => a.Blocks != b.Blocks ? b.Blocks.CompareTo(a.Blocks) : b.Moved.CompareTo(a.Moved));
             // A local function, so it can be called above its declaration.
-            Row R(string n) => rows.TryGetValue(n, out var r) ? r : rows[n] = new Row { Name = n };
+            Row RowOf(string n) => rows.TryGetValue(n, out var r) ? r : rows[n] = new Row { Name = n };
             return list;
         }
 
@@ -540,19 +540,19 @@ namespace FortifyTurfWars
             {
                 // These layers repeat the ones in ConfigurePrefab; a change to one set must be
                 // made in the other, or loaded rivals will dress differently from new ones.
-                var rivalry = Appearance
+                var look = Appearance
                     .Set<S1API.Entities.Appearances.CustomizationFields.HairStyle>(Slot % 2 == 0 ? "Avatar/Hair/Buzzcut/Buzzcut" : "Avatar/Hair/Spiky/Spiky")
                     .WithFaceLayer<S1API.Entities.Appearances.FaceLayerFields.Face>("Avatar/Layers/Face/Face_Agitated", Color.black)
                     .WithBodyLayer<S1API.Entities.Appearances.BodyLayerFields.Shirts>(Top, TopColour)
                     .WithBodyLayer<S1API.Entities.Appearances.BodyLayerFields.Pants>("Avatar/Layers/Bottom/Jeans", new Color(0.09f, 0.09f, 0.11f))
                     .WithAccessoryLayer<S1API.Entities.Appearances.AccessoryFields.Feet>("Avatar/Accessories/Feet/Sneakers/Sneakers", Color.white);
                 if (!string.IsNullOrEmpty(Hat))
-                    rivalry = rivalry.WithAccessoryLayer<S1API.Entities.Appearances.AccessoryFields.Head>(Hat, HatColour);
+                    look = look.WithAccessoryLayer<S1API.Entities.Appearances.AccessoryFields.Head>(Hat, HatColour);
                 if (IsBoss)
-                    rivalry = rivalry
+                    look = look
                         .WithAccessoryLayer<S1API.Entities.Appearances.AccessoryFields.Chest>("Avatar/Accessories/Chest/Blazer/Blazer", TopColour * 0.6f)
                         .WithAccessoryLayer<S1API.Entities.Appearances.AccessoryFields.Neck>("Avatar/Accessories/Neck/GoldChain/GoldChain", new Color(0.85f, 0.65f, 0.25f));
-                rivalry.Build();
+                look.Build();
             }
             catch { try { Appearance.Build(); } catch { } }
             // The schedule is switched off so it doesn't interfere with combat.
