@@ -123,8 +123,7 @@ internal static class Cops
                 {
                     // This is set before attacking, so a throw from AttackGo is not retried.
                     j.ToldBack = true;
-                    GameObject cop = j.Cop.gameObject;
-                    j.Target.AttackGo(cop);
+                    j.Target.AttackGo(j.Cop.gameObject);
                 }
             }
             catch { }
