@@ -21,10 +21,10 @@ sealed class TurfSave
     /// <summary>Who last took each block.</summary>
     public string[] Taker { get; set; }
 
-    /// <summary>Blocks taken off each crew, by that crew's name.</summary>
+    /// <summary>Blocks taken from the rival crews, by the name of the player who took them.</summary>
     public System.Collections.Generic.Dictionary<string, int> TakenBy { get; set; }
 
-    /// <summary>Blocks handed over to each crew, by the crew's name.</summary>
+    /// <summary>Product units handed over to customers, by the name of the player who sold them.</summary>
     public System.Collections.Generic.Dictionary<string, int> Moved { get; set; }
 
     /// <summary>
