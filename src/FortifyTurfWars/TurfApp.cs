@@ -300,9 +300,9 @@ public sealed partial class TurfApp : global::S1API.PhoneApp.PhoneApp
 
         var (backGo, backBtn, _) = S2Ui.ButtonWithLabel("CrewBack", "Back", _crewPanel.transform,
             new Color(0.16f, 0.16f, 0.18f), 120f, 34f);
-        var brt2 = backGo.GetComponent<RectTransform>();
-        brt2.anchorMin = brt2.anchorMax = new Vector2(0.5f, 1f); brt2.pivot = new Vector2(0.5f, 1f);
-        brt2.anchoredPosition = new Vector2(0, -372);
+        var backRt = backGo.GetComponent<RectTransform>();
+        backRt.anchorMin = backRt.anchorMax = new Vector2(0.5f, 1f); backRt.pivot = new Vector2(0.5f, 1f);
+        backRt.anchoredPosition = new Vector2(0, -372);
         // It only hides the page; the list underneath stayed in place, so nothing else needs
         // restoring.
         S2Ui.AddFresh(() => { if (_crewPanel != null) _crewPanel.SetActive(false); }, backBtn.onClick);

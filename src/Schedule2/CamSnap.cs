@@ -6,7 +6,7 @@ namespace Schedule2;
 
 internal static class CamSnap
 {
-    private static int _f = -1;
+    private static int _frame = -1;
     private static bool _ok;
     private static Vector3 _p;
 
@@ -16,9 +16,9 @@ internal static class CamSnap
     /// </summary>
     public static bool Pos(out Vector3 p)
     {
-        if (_f != Time.frameCount)
+        if (_frame != Time.frameCount)
         {
-            _f = Time.frameCount; _ok = false;
+            _frame = Time.frameCount; _ok = false;
             try
             {
                 var pc = PlayerSingleton<PlayerCamera>.Instance;

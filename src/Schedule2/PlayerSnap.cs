@@ -6,8 +6,8 @@ namespace Schedule2;
 
 internal static class PlayerSnap
 {
-    private static readonly List<Player> _l = new();
-    private static int _f = -1;
+    private static readonly List<Player> _list = new();
+    private static int _frame = -1;
 
     /// <summary>
     /// Returns the same list instance every call; it is cleared and refilled on the first call of
@@ -15,16 +15,16 @@ internal static class PlayerSnap
     /// </summary>
     public static List<Player> List()
     {
-        if (_f == Time.frameCount) return _l;
-        _f = Time.frameCount; _l.Clear();
+        if (_frame == Time.frameCount) return _list;
+        _frame = Time.frameCount; _list.Clear();
         try
         {
             var src = Player.PlayerList;
             int n = src != null ? src.Count : 0;
             // Null entries are skipped, and if reading fails the list stays empty or partial.
-            for (int i = 0; i < n; i++) { var p = src[i]; if (p != null) _l.Add(p); }
+            for (int i = 0; i < n; i++) { var p = src[i]; if (p != null) _list.Add(p); }
         }
         catch { }
-        return _l;
+        return _list;
     }
 }

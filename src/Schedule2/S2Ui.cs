@@ -8,13 +8,13 @@ internal static class S2Ui
     private static Font _font;
     /// <summary>Runtime button: a colored Image + Button with a child Text label.</summary>
     internal static (GameObject go, Button btn, Text label) ButtonWithLabel(string name, string label,
-        Transform parent, Color bgColor, float Width, float Height)
+        Transform parent, Color bgColor, float width, float height)
     {
         var go = new GameObject(name);
         go.transform.SetParent(parent, false);
         var rt = go.AddComponent<RectTransform>();
-        // Width and Height set the size directly, so the parent layout decides the position.
-        rt.sizeDelta = new Vector2(Width, Height);
+        // The width and height set the size directly, so the parent layout decides the position.
+        rt.sizeDelta = new Vector2(width, height);
         var img = go.AddComponent<Image>();
         img.color = bgColor;
         var btn = go.AddComponent<Button>();
