@@ -22,17 +22,17 @@ public static class Program
         UnityEngine.Random.InitState(7);
         if (Directory.Exists("saves")) Directory.Delete("saves", true);
 
-        Job("1. Start");
+        Job("Start");
         Build("Host", 1);
         Environment.SetEnvironmentVariable("FORTIFY_DEV_KEYS", "1");
         Start();
         Say("a start with the game's managers missing, in a fresh game", "\n  " + Sandbox.Start("fresh")("broken"));
 
-        Job("2-4. Arsenal link, turf load, the six blocks, and 14. the rival crews");
+        Job("Arsenal link, turf load, the six blocks and the rival crews");
         Load("saves/SaveGame_1");
         Say("rivals S1API created", string.Join(", ", Il2CppScheduleOne.NPCs.NPCManager.NPCRegistry.Where(n => n != null && n.ID != null && n.ID.StartsWith("turf_")).Select(n => n.ID)));
 
-        Job("5/9. Taking Northtown from Los Rojos");
+        Job("Taking Northtown from Los Rojos");
         WalkTo(Spots[1] + new Vector3(0, 0, 20));
         Say("hint from 20 m", Hint());
         WalkTo(Spots[1]);
@@ -49,14 +49,14 @@ public static class Program
         SayNews();
         Say("bank", Bank);
 
-        Job("5. Losing a war at Suburbia");
+        Job("Losing a war at Suburbia");
         WalkTo(Spots[4]);
         Press(KeyCode.E);
         Run(2f);
         WalkTo(Home);
         SayNews();
 
-        Job("10/11/9. The Turf app and your crew");
+        Job("The Turf app and your crew");
         Say("list", string.Join(" | ", AppTexts()));
         Tap("MapBtn");
         Say("map", string.Join(" | ", AppTexts()));
@@ -77,7 +77,7 @@ public static class Program
         Say("Northtown's flag", Colour(Cloth(1)));
         Say("Downtown's flag", Colour(Cloth(0)));
 
-        Job("13/12. A guest joins, hands over product and takes blocks");
+        Job("A guest joins, hands over product and takes blocks");
         var guest = Sandbox.Start("guest");
         guest("guest");
         Beside = guest;
@@ -106,12 +106,12 @@ public static class Program
         Beside = null;
         WalkTo(Home);
 
-        Job("8. Gang wars");
+        Job("Gang wars");
         for (int day = 1; day < 12 && !News().Any(n => { if (n.StartsWith("Gang war")) Say("notification", n); return n.StartsWith("Gang war"); }); day++)
             Clock(day, 1300);
         Say("the Benzies come back, in a fresh game on an old save", "\n  " + Sandbox.Start("benzies")("benzies"));
 
-        Job("6. Defending");
+        Job("Defending");
         for (int day = 12, held = 0; day < 40 && held < 2; day++)
         {
             Clock(day, 800);
@@ -131,7 +131,7 @@ public static class Program
             WalkTo(Home);
         }
 
-        Job("7. Daily tribute and Kingpin");
+        Job("Daily tribute and Kingpin");
         for (int pass = 0; pass < 3; pass++)
             for (int b = 0; b < 6; b++) if (Take(b)) SayNews();
         WalkTo(Home);
@@ -140,7 +140,7 @@ public static class Program
         SayNews();
         Say("bank", $"{before} -> {Bank}");
 
-        Job("15. Dev keys");
+        Job("Dev keys");
         Press(KeyCode.Alpha3, alt: true);
         Say("Alt+3 put the player at", Me.transform.position);
         Press(KeyCode.B, alt: true);
@@ -149,7 +149,7 @@ public static class Program
         SayNews();
         WalkTo(Home);
 
-        Job("3. Save, reload, reset and a broken save");
+        Job("Save, reload, reset and a broken save");
         Il2CppScheduleOne.Persistence.SaveManager.Instance.Save();
         Say("saved", File.ReadAllText(SaveFile("saves/SaveGame_1")));
         Il2CppScheduleOne.Persistence.LoadManager.Instance.ExitToMenu();
