@@ -26,7 +26,7 @@ namespace FortifyTurfWars;
 ///     handler is bound once and reads live state when it runs, instead of a fresh handler per
 ///     pass.
 /// </summary>
-public sealed partial class TurfApp : global::S1API.PhoneApp.PhoneApp
+public sealed class TurfApp : global::S1API.PhoneApp.PhoneApp
 {
     /// <summary>
     /// Static, so it is painted once by MakeIcon on the first IconSprite read and reused by every

@@ -25,7 +25,7 @@ namespace FortifyTurfWars;
 ///     It works on its own, and alongside Fortify Your Base and Nightlife when they're installed.
 ///     </para>
 /// </summary>
-public sealed partial class TurfCore : MelonMod
+public sealed class TurfCore : MelonMod
 {
     internal static MelonLogger.Instance Log;
 
