@@ -656,9 +656,8 @@ internal static class Turf
         if (Active.Count == 0 && (_restages < 6 || !enemyAlive) && Time.unscaledTime - _stagedAt > 5f && _block.Owner == _enemy)
         {
             if (enemyAlive) _restages++;
-            Block bb = _block;
-            Stage(bb);
-            if (Active.Count > 0) TurfCore.Log.Msg($"Turf: {bb.Name} crew back on the corner ({Active.Count}).");
+            Stage(_block);
+            if (Active.Count > 0) TurfCore.Log.Msg($"Turf: {_block.Name} crew back on the corner ({Active.Count}).");
             return;
         }
 
