@@ -327,9 +327,9 @@ public sealed class TurfApp : global::S1API.PhoneApp.PhoneApp
             // panel.
             _crewName.color = Color.Lerp(YourCrew.Colour, Ink, 0.45f);
         }
-        int i0 = YourCrew.ColourIndex;
+        int chosen = YourCrew.ColourIndex;
         for (int i = 0; i < _swatchRings.Count; i++)
-            if (_swatchRings[i] != null) _swatchRings[i].color = (i == i0) ? Ink : new Color(0, 0, 0, 0);
+            if (_swatchRings[i] != null) _swatchRings[i].color = (i == chosen) ? Ink : new Color(0, 0, 0, 0);
     }
 
     /// <summary>

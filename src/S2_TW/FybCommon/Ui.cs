@@ -154,7 +154,7 @@ internal static class Ui
         int keep = size;
         try
         {
-            GUIContent ctemp = new GUIContent(text);
+            GUIContent content = new GUIContent(text);
             // Sizes are tried from the asked one down. For size 20 the floor is max(9, 11) = 11.
             // Sizes 20 to 12 are measured, and 11 is returned untested if none of them fit.
             for (int s = Math.Max(9, (int)(size * 0.55f)); keep > s; keep--)
@@ -164,15 +164,15 @@ internal static class Ui
                 if (!style.wordWrap)
                 {
                     // A 2 px slack lets text that overruns by a rounding error still fit.
-                    ok = style.CalcSize(ctemp).x <= r.width + 2f;
+                    ok = style.CalcSize(content).x <= r.width + 2f;
                 }
                 else
                 {
-                    if (style.CalcHeight(ctemp, r.width) > r.height + 2f) continue;
+                    if (style.CalcHeight(content, r.width) > r.height + 2f) continue;
                     // Text with spaces wraps, so fitting the height is enough; a single word
                     // has to fit the width as well.
                     if (text.IndexOf(' ') >= 0) break;
-                    ok = style.CalcSize(ctemp).x <= r.width + 2f;
+                    ok = style.CalcSize(content).x <= r.width + 2f;
                 }
                 if (ok) break;
             }
